@@ -14,7 +14,7 @@ namespace ai_assistants
     public class AudioService
     {
 
-        private const string WhisperUrl = "https://api.openai.com/v1/audio/transcriptions";
+        private static string WhisperUrl => OpenAIHelper.BaseUrl + "/audio/transcriptions";
         private WaveInEvent waveIn;
         private WaveFileWriter writer;
         private string outputFilePath;

@@ -25,8 +25,6 @@ using Grasshopper;
 using Rhino.DocObjects;
 
 using AI;
-using AI.Properties;
-using ai_assistants.OpenAI;
 using ai_assistants.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.GUI;

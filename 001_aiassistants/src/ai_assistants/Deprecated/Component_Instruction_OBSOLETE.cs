@@ -2,7 +2,6 @@ using System;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Rhino.Geometry;
-using Rhino.Runtime;
 using ai_assistants.GPTInputs;
 using System.Data;
 

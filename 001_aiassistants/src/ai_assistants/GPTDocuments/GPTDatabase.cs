@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Text.Json;
 using System.Linq;
 using System.Data;
-using ai_assistants.AI.OpenAI;
+using AI.OpenAI;
 
 namespace ai_assistants.GPTDocuments
 {

@@ -1,6 +1,5 @@
 using System;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Special;
 using Rhino.Geometry;
 using System.Drawing;
 using ai_assistants.GPTInputs;

@@ -11,8 +11,9 @@ using System.Threading.Tasks;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using System.Linq;
 
-namespace ai_assistants
+namespace AI.OpenAI
 {
     #region ChatGPT
 
@@ -35,7 +36,7 @@ namespace ai_assistants
         #region Private fields
 
         private string _role;
-        private string _content;
+        private object _content;
 
         #endregion
 
@@ -53,16 +54,22 @@ namespace ai_assistants
             }
 
         }
+        /// <summary>
+        /// A string, or a list of ImageContentItem for a user message with an image.
+        /// </summary>
         [JsonPropertyName("content")]
-        public string Content
+        public object Content
         {
             get { return _content; }
             set
             {
-                if (String.Equals(_content, value, StringComparison.Ordinal)) return;
+                if (Equals(_content, value)) return;
                 _content = value; OnPropertyChanged(nameof(Content));
             }
         }
+        [JsonPropertyName("name")] public string FunctionName { get; set; }
+        [JsonPropertyName("tool_call_id")] public string ToolCallID { get; set; }
+        [JsonPropertyName("tool_calls")] public List<ToolCall> ToolCalls { get; set; }
 
         public event PropertyChangedEventHandler PropertyChanged;
         protected virtual void OnPropertyChanged(string propertyName)
@@ -70,6 +77,51 @@ namespace ai_assistants
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+    }
+
+    public class ImageContentItem
+    {
+        [JsonPropertyName("type")] public string Type { get; set; }
+        [JsonPropertyName("text")] public string Text { get; set; }
+        [JsonPropertyName("image_url")] public ImageURL ImageURL { get; set; }
+    }
+
+    public class ImageURL
+    {
+        [JsonPropertyName("url")] public string URL { get; set; }
+    }
+
+    public class ToolCall
+    {
+        [JsonPropertyName("id")] public string ID { get; set; }
+        [JsonPropertyName("type")] public string Type { get; set; }
+        [JsonPropertyName("function")] public ReturnedFunction ReturnedFunction { get; set; }
+    }
+
+    public class ReturnedFunction
+    {
+        [JsonPropertyName("name")] public string Name { get; set; }
+        [JsonPropertyName("arguments")] public string Arguments { get; set; }
+    }
+
+    public class Tool
+    {
+        [JsonPropertyName("type")] public string Type { get; set; }
+        [JsonPropertyName("function")] public Function Function { get; set; }
+    }
+
+    public class Function
+    {
+        [JsonPropertyName("name")] public string Name { get; set; }
+        [JsonPropertyName("description")] public string Description { get; set; }
+        [JsonPropertyName("parameters")] public Parameter Parameters { get; set; }
+    }
+
+    public class Parameter
+    {
+        [JsonPropertyName("type")] public string Type { get; set; }
+        [JsonPropertyName("properties")] public Dictionary<string, Property> Properties { get; set; }
+        [JsonPropertyName("required")] public List<string> Required { get; set; }
     }
 
     public class Property
@@ -120,7 +172,22 @@ namespace ai_assistants
 
     public class RootObject
     {
-        public Error Error { get; set; }
+        [JsonPropertyName("error")] public Error Error { get; set; }
+    }
+
+    public class Error
+    {
+        [JsonPropertyName("message")] public string Message { get; set; }
+    }
+
+    public class EmbeddingsResponse
+    {
+        [JsonPropertyName("data")] public List<EmbeddingData> Data { get; set; }
+    }
+
+    public class EmbeddingData
+    {
+        [JsonPropertyName("embedding")] public List<float> Embedding { get; set; }
     }
 
   
@@ -135,25 +202,34 @@ namespace ai_assistants
         /// This returns the cached key, or the stored user key if nothing is cached. The result may
         /// be null when the variable is unset.
         /// </summary>
-        public static string GetApiKey()
+        public static string GetApiKey(out string errorMessage)
         {
+            errorMessage = "";
             try
             {
                 // The key is read from the user-level environment variable only while the cache is
-                // empty. ClearApiKey therefore forces a fresh read on the next call.
+                // empty. ClearApiKey therefore forces a fresh read on the next call. Where there is
+                // no user-level environment (Mono), the process variable of the same name is read.
                 if (string.IsNullOrEmpty(_cachedApiKey))
                 {
-                    _cachedApiKey = System.Environment.GetEnvironmentVariable("OPENAI_API_KEY_RHINO", EnvironmentVariableTarget.User);
+                    _cachedApiKey = System.Environment.GetEnvironmentVariable("OPENAI_API_KEY_RHINO", EnvironmentVariableTarget.User)
+                        ?? System.Environment.GetEnvironmentVariable("OPENAI_API_KEY_RHINO");
                 }
                 return _cachedApiKey;
             }
             catch (Exception ex)
             {
-                string message = "Error rturning API key: " + ex.Message;
-                Rhino.UI.Dialogs.ShowMessage(message, GPTRhinocerosPlugIn.PluginTitle);
+                errorMessage = "Error rturning API key: " + ex.Message;
                 return "";
             }
         }
+
+        /// <summary>
+        /// The service's address, from the setting OPENAI_BASE_URL (default: the public service).
+        /// </summary>
+        public static string BaseUrl => (Environment.GetEnvironmentVariable("OPENAI_BASE_URL") ?? "https://api.openai.com/v1").TrimEnd('/');
+
+        private const string PluginTitle = "ai assistants";
 
         #region API Key
         public static void ClearApiKey()
@@ -182,8 +258,9 @@ namespace ai_assistants
 
         private static readonly string EnvVarKey = "OPENAI_USAGE_STATS";
 
-        public static void InitializeUsageStats()
+        public static void InitializeUsageStats(out string errorMessage)
         {
+            errorMessage = "";
             try
             {
                 string statsString = Environment.GetEnvironmentVariable(EnvVarKey, EnvironmentVariableTarget.User);
@@ -211,8 +288,7 @@ namespace ai_assistants
             }
             catch (Exception ex)
             {
-                string message = "Error initializing user stats: " + ex.Message;
-                Rhino.UI.Dialogs.ShowMessage(message, GPTRhinocerosPlugIn.PluginTitle);
+                errorMessage = "Error initializing user stats: " + ex.Message;
             }
         }
 
@@ -226,18 +302,20 @@ namespace ai_assistants
                 {
                     _requestCount = 0;
                     _lastRequestDate = DateTime.Now;
-                    SaveUsageStats();
+                    SaveUsageStats(out string errorMessage);
+                    if (!string.IsNullOrEmpty(errorMessage)) Rhino.UI.Dialogs.ShowMessage(errorMessage, PluginTitle);
                 }
             }
             catch (Exception ex)
             {
                 string message = "Error resetting user stats: " + ex.Message;
-                Rhino.UI.Dialogs.ShowMessage(message, GPTRhinocerosPlugIn.PluginTitle);
+                Rhino.UI.Dialogs.ShowMessage(message, PluginTitle);
             }
         }
 
-        public static void SaveUsageStats()
+        public static void SaveUsageStats(out string errorMessage)
         {
+            errorMessage = "";
             try
             {
                 // Only the date is stored, in the form "count|yyyy-MM-dd", for example
@@ -248,8 +326,7 @@ namespace ai_assistants
             }
             catch (Exception ex)
             {
-                string message = "Error saving user stats: " + ex.Message;
-                Rhino.UI.Dialogs.ShowMessage(message, GPTRhinocerosPlugIn.PluginTitle);
+                errorMessage = "Error saving user stats: " + ex.Message;
             }
         }
 
@@ -272,16 +349,16 @@ namespace ai_assistants
         /// max_retry and retry_counter drive the recursive retries. Callers normally leave them at
         /// their defaults.
         /// </summary>
-        public static async Task<StreamResult> GetChatGptStreamAsync(CompletionRequest request, int max_retry = 5, int retry_counter = 0)
+        public static async Task<StreamResult> GetChatGptStreamAsync(CompletionRequest request, string fileName, int max_retry = 5, int retry_counter = 0)
         {
 
             try
             {
-                var apiKey = GetApiKey();
+                var apiKey = GetApiKey(out string keyError);
 
                 if (string.IsNullOrEmpty(apiKey))
                 {
-                    return new StreamResult { IsSuccess = false, ErrorMessage = "Please provide an API key in the 'GPT Settings' tab." };
+                    return new StreamResult { IsSuccess = false, ErrorMessage = string.IsNullOrEmpty(keyError) ? "Please provide an API key in the 'GPT Settings' tab." : keyError };
                 }
 
                 // The trial key is recognised only by being the cached key. Its limits apply only
@@ -289,7 +366,7 @@ namespace ai_assistants
                 if (TrialAPIKeyInUse())
                 {
                     // The trial key is refused when the Grasshopper document has no file name.
-                    if (string.IsNullOrEmpty(ai_assistants.ViewModel.GHDocument.FileName))
+                    if (string.IsNullOrEmpty(fileName))
                     {
                         return new StreamResult { IsSuccess = false, ErrorMessage = "The trial API key is only valid when an AI assistant is provided. Please load a valid file in the 'Grasshopper' tab." };
                     }
@@ -318,7 +395,7 @@ namespace ai_assistants
                 };
                 using (var httpClient = new HttpClient())
                 {
-                    var httpReq = new HttpRequestMessage(HttpMethod.Post, "https://api.openai.com/v1/chat/completions")
+                    var httpReq = new HttpRequestMessage(HttpMethod.Post, BaseUrl + "/chat/completions")
                     {
                         Headers =
                         {
@@ -372,7 +449,7 @@ namespace ai_assistants
                     // retries by recursion with the counter raised by one. With the default
                     // max_retry of 5, calls run with counters 0 to 4, and a sixth call at counter
                     // 5 returns the retry-exceeded result.
-                    return await GetChatGptStreamAsync(request, max_retry, retry_counter + 1);
+                    return await GetChatGptStreamAsync(request, fileName, max_retry, retry_counter + 1);
                 }
             }
             catch (Exception ex)
@@ -388,13 +465,123 @@ namespace ai_assistants
             public string ErrorMessage { get; set; }
         }
 
+        public class CompletionResult
+        {
+            public bool IsSuccess { get; set; }
+            public CompletionResponse Response { get; set; }
+            public EmbeddingsResponse Embeddings { get; set; }
+            public string ErrorMessage { get; set; }
+        }
+
+        /// <summary>
+        /// A completion read whole, with the same status handling and retries as the stream.
+        /// </summary>
+        public static CompletionResult GetChatGptResponse(CompletionRequest request, string apiKey, int max_retry = 5, int retry_counter = 0)
+        {
+            var result = Post("/chat/completions", request, apiKey, max_retry, retry_counter, out string json);
+            if (result.IsSuccess) result.Response = System.Text.Json.JsonSerializer.Deserialize<CompletionResponse>(json);
+            return result;
+        }
+
+        /// <summary>
+        /// The embedding of one text with the text-embedding-ada-002 model.
+        /// </summary>
+        public static CompletionResult GetEmbeddings(string text, string apiKey)
+        {
+            var result = Post("/embeddings", new { model = "text-embedding-ada-002", input = text }, apiKey, 5, 0, out string json);
+            if (result.IsSuccess) result.Embeddings = System.Text.Json.JsonSerializer.Deserialize<EmbeddingsResponse>(json);
+            return result;
+        }
+
+        /// <summary>
+        /// The JSON array of one embedding per chunk; a failed request throws, so nothing is stored.
+        /// </summary>
+        public static string CalculateDocumentEmbeddings(List<string> chunks, string apiKey)
+        {
+            var embeddings = new List<List<float>>();
+            foreach (var chunk in chunks)
+            {
+                var result = GetEmbeddings(chunk, apiKey);
+                if (!result.IsSuccess || result.Embeddings?.Data == null || result.Embeddings.Data.Count == 0)
+                {
+                    throw new Exception(result.ErrorMessage ?? "No embedding returned.");
+                }
+                embeddings.Add(result.Embeddings.Data[0].Embedding);
+            }
+            return System.Text.Json.JsonSerializer.Serialize(embeddings);
+        }
+
+        /// <summary>
+        /// Vectors of different lengths, empty vectors and zero vectors have a similarity of 0.
+        /// </summary>
+        public static double ComputeCosineSimilarity(List<double> vectorA, List<double> vectorB)
+        {
+            if (vectorA == null || vectorB == null || vectorA.Count == 0 || vectorA.Count != vectorB.Count) return 0;
+            double dot = 0, normA = 0, normB = 0;
+            for (int i = 0; i < vectorA.Count; i++)
+            {
+                dot += vectorA[i] * vectorB[i];
+                normA += vectorA[i] * vectorA[i];
+                normB += vectorB[i] * vectorB[i];
+            }
+            return normA == 0 || normB == 0 ? 0 : dot / (Math.Sqrt(normA) * Math.Sqrt(normB));
+        }
+
+        /// <summary>
+        /// Posts a request and reads the reply whole. The trial key is refused here, since it is only
+        /// valid for an attached AI assistant; the statuses are handled as in the stream.
+        /// </summary>
+        private static CompletionResult Post(string path, object body, string apiKey, int max_retry, int retry_counter, out string json)
+        {
+            json = null;
+            if (apiKey == _trialApiKey)
+            {
+                return new CompletionResult { IsSuccess = false, ErrorMessage = "The trial API key is only valid when an AI assistant is provided. Please load a valid file in the 'Grasshopper' tab." };
+            }
+            if (retry_counter >= max_retry)
+            {
+                return new CompletionResult { IsSuccess = false, ErrorMessage = "Maximum retry attempts exceeded." };
+            }
+            try
+            {
+                using (var httpClient = new HttpClient())
+                {
+                    httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", apiKey);
+                    var content = new StringContent(System.Text.Json.JsonSerializer.Serialize(body, new JsonSerializerOptions { IgnoreNullValues = true }), Encoding.UTF8, "application/json");
+                    var responseMessage = httpClient.PostAsync(BaseUrl + path, content).Result;
+                    if (responseMessage.IsSuccessStatusCode)
+                    {
+                        json = responseMessage.Content.ReadAsStringAsync().Result;
+                        return new CompletionResult { IsSuccess = true };
+                    }
+                    else if (responseMessage.StatusCode == System.Net.HttpStatusCode.Forbidden)
+                    {
+                        return new CompletionResult { IsSuccess = false, ErrorMessage = $"Connection failed. Check validity of API key and limit of trial key." };
+                    }
+                    else if (responseMessage.StatusCode == System.Net.HttpStatusCode.BadRequest)
+                    {
+                        return new CompletionResult { IsSuccess = false, ErrorMessage = $"{responseMessage.ReasonPhrase}. The API is unable to process the request likely due to an issue with the syntax or structure of the request." };
+                    }
+                    else if (responseMessage.StatusCode == (System.Net.HttpStatusCode)429 && (retry_counter + 1) == max_retry)
+                    {
+                        return new CompletionResult { IsSuccess = false, ErrorMessage = $"{responseMessage.ReasonPhrase} This error may ba caused by lack of funding." };
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                return new CompletionResult { IsSuccess = false, ErrorMessage = ex.Message };
+            }
+            return Post(path, body, apiKey, max_retry, retry_counter + 1, out json);
+        }
+
         /// <summary>
         /// This checks a key by listing the available models. A 401 means the key is rejected.
         /// Other failures are shown to the user and also return false.
         /// </summary>
         public static async Task<bool> CheckOpenAIApiKey(string apiKey)
         {
-            string url = "https://api.openai.com/v1/models";
+            string url = BaseUrl + "/models";
 
             using (var httpClient = new HttpClient())
             {
@@ -416,14 +603,14 @@ namespace ai_assistants
                     else
                     {
                         string message = $"Error: Received HTTP {response.StatusCode} - {response.ReasonPhrase}";
-                        Rhino.UI.Dialogs.ShowMessage(message, GPTRhinocerosPlugIn.PluginTitle);
+                        Rhino.UI.Dialogs.ShowMessage(message, PluginTitle);
                         return false;
                     }
                 }
                 catch (HttpRequestException ex)
                 {
                     string message = $"Error checking API key: {ex.Message}";
-                    Rhino.UI.Dialogs.ShowMessage(message, GPTRhinocerosPlugIn.PluginTitle);
+                    Rhino.UI.Dialogs.ShowMessage(message, PluginTitle);
                     return false;
                 }
             }
