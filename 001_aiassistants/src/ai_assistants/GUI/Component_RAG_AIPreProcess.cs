@@ -71,9 +71,6 @@ namespace ai_assistants.GUI
                     return;
                 }
             }
-            // Runs on every solve and overwrites the list built above; with Run false allChunks is
-            // empty, so the output is a single empty string.
-            _processed_chunks = allChunks.Split(new string[] { splitChar }, StringSplitOptions.None).ToList();
             DA.SetDataList(0, _processed_chunks);
         }
 

@@ -118,7 +118,7 @@ namespace ai_assistants_gh.Deprecated
                         GPTInputArrayObj.MaxItems = GH_MaxItems;
                     }
                     // Check if min and max are valid
-                    if (GPTInputArrayObj.MinItems < 0 || GPTInputArrayObj.MaxItems < GPTInputArrayObj.MaxItems)
+                    if (GPTInputArrayObj.MinItems < 0 || (GPTInputArrayObj.MaxItems > 0 && GPTInputArrayObj.MaxItems < GPTInputArrayObj.MinItems))
                     {
                         Debug = true;
                         Value = null;
