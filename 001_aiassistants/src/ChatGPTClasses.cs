@@ -367,7 +367,7 @@ namespace AI.OpenAI
                     // The trial key is refused when the Grasshopper document has no file name.
                     if (string.IsNullOrEmpty(fileName))
                     {
-                        return new StreamResult { IsSuccess = false, ErrorMessage = "The trial API key is only valid when an AI assistant is provided. Please load a valid file in the 'Grasshopper' tab." };
+                        return new StreamResult { IsSuccess = false, ErrorMessage = TrialKeyWithoutAssistant };
                     }
 
                     // Only the trial key is limited to ten requests per month. This check does not
@@ -424,27 +424,12 @@ namespace AI.OpenAI
                         // it. Error results leave Stream null.
                         return new StreamResult() { Stream = streamReader, IsSuccess = true };
                     }
-                    else if (responseMessage.StatusCode == System.Net.HttpStatusCode.Forbidden)
+                    string statusError = StatusError(responseMessage, max_retry, retry_counter);
+                    if (statusError != null)
                     {
-                        // A 403 is returned at once without a retry.
-                        return new StreamResult { IsSuccess = false, ErrorMessage = $"Connection failed. Check validity of API key and limit of trial key." };
+                        return new StreamResult { IsSuccess = false, ErrorMessage = statusError };
                     }
-                    else if (responseMessage.StatusCode == System.Net.HttpStatusCode.BadRequest) //400
-                    {
-                        // A 400 is returned at once, since resending the same body would fail
-                        // again.
-                        return new StreamResult { IsSuccess = false, ErrorMessage = $"{responseMessage.ReasonPhrase}. The API is unable to process the request likely due to an issue with the syntax or structure of the request." };
-                    }
-                    else if (responseMessage.StatusCode == (System.Net.HttpStatusCode)429)
-                    {
-                        // On the final allowed attempt a 429 is reported instead of retried. For
-                        // example, with max_retry 5 this happens when retry_counter is 4.
-                        if ((retry_counter + 1) == max_retry)
-                        {
-                            return new StreamResult { IsSuccess = false, ErrorMessage = $"{responseMessage.ReasonPhrase} This error may ba caused by lack of funding." };
-                        }
-                    }
-                    // Any status not handled above, including a 429 before the last attempt,
+                    // Any status not handled there, including a 429 before the last attempt,
                     // retries by recursion with the counter raised by one. With the default
                     // max_retry of 5, calls run with counters 0 to 4, and a sixth call at counter
                     // 5 returns the retry-exceeded result.
@@ -456,6 +441,33 @@ namespace AI.OpenAI
                 return new StreamResult { IsSuccess = false, ErrorMessage = ex.Message };
             }
         }
+
+        /// <summary>
+        /// The error of a failed status that is not retried, or null for one that is.
+        /// </summary>
+        private static string StatusError(HttpResponseMessage responseMessage, int max_retry, int retry_counter)
+        {
+            if (responseMessage.StatusCode == System.Net.HttpStatusCode.Forbidden)
+            {
+                // A 403 is returned at once without a retry.
+                return $"Connection failed. Check validity of API key and limit of trial key.";
+            }
+            else if (responseMessage.StatusCode == System.Net.HttpStatusCode.BadRequest) //400
+            {
+                // A 400 is returned at once, since resending the same body would fail
+                // again.
+                return $"{responseMessage.ReasonPhrase}. The API is unable to process the request likely due to an issue with the syntax or structure of the request.";
+            }
+            else if (responseMessage.StatusCode == (System.Net.HttpStatusCode)429 && (retry_counter + 1) == max_retry)
+            {
+                // On the final allowed attempt a 429 is reported instead of retried. For
+                // example, with max_retry 5 this happens when retry_counter is 4.
+                return $"{responseMessage.ReasonPhrase} This error may ba caused by lack of funding.";
+            }
+            return null;
+        }
+
+        private const string TrialKeyWithoutAssistant = "The trial API key is only valid when an AI assistant is provided. Please load a valid file in the 'Grasshopper' tab.";
 
         public class StreamResult
         {
@@ -535,7 +547,7 @@ namespace AI.OpenAI
             json = null;
             if (apiKey == _trialApiKey)
             {
-                return new CompletionResult { IsSuccess = false, ErrorMessage = "The trial API key is only valid when an AI assistant is provided. Please load a valid file in the 'Grasshopper' tab." };
+                return new CompletionResult { IsSuccess = false, ErrorMessage = TrialKeyWithoutAssistant };
             }
             if (retry_counter >= max_retry)
             {
@@ -553,17 +565,10 @@ namespace AI.OpenAI
                         json = responseMessage.Content.ReadAsStringAsync().Result;
                         return new CompletionResult { IsSuccess = true };
                     }
-                    else if (responseMessage.StatusCode == System.Net.HttpStatusCode.Forbidden)
+                    string statusError = StatusError(responseMessage, max_retry, retry_counter);
+                    if (statusError != null)
                     {
-                        return new CompletionResult { IsSuccess = false, ErrorMessage = $"Connection failed. Check validity of API key and limit of trial key." };
-                    }
-                    else if (responseMessage.StatusCode == System.Net.HttpStatusCode.BadRequest)
-                    {
-                        return new CompletionResult { IsSuccess = false, ErrorMessage = $"{responseMessage.ReasonPhrase}. The API is unable to process the request likely due to an issue with the syntax or structure of the request." };
-                    }
-                    else if (responseMessage.StatusCode == (System.Net.HttpStatusCode)429 && (retry_counter + 1) == max_retry)
-                    {
-                        return new CompletionResult { IsSuccess = false, ErrorMessage = $"{responseMessage.ReasonPhrase} This error may ba caused by lack of funding." };
+                        return new CompletionResult { IsSuccess = false, ErrorMessage = statusError };
                     }
                 }
             }
