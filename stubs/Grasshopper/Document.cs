@@ -47,11 +47,16 @@ namespace Grasshopper.Kernel
         {
             var doc = new GH_Document { FilePath = path };
             var elements = XDocument.Load(path).Root.Elements("component").ToList();
+            var types = new Dictionary<Guid, Type>();
+            foreach (var type in PlugInTypes())
+            {
+                var id = ((IGH_DocumentObject)Activator.CreateInstance(type)).ComponentGuid;
+                if (!types.ContainsKey(id)) types.Add(id, type);
+            }
             foreach (var element in elements)
             {
                 var guid = new Guid((string)element.Attribute("guid"));
-                var type = PlugInTypes().FirstOrDefault(t => ((IGH_DocumentObject)Activator.CreateInstance(t)).ComponentGuid == guid)
-                    ?? throw new InvalidDataException("No loaded plug-in has a component " + guid);
+                if (!types.TryGetValue(guid, out var type)) throw new InvalidDataException("No loaded plug-in has a component " + guid);
                 var component = (IGH_DocumentObject)Activator.CreateInstance(type);
                 doc.Objects.Add(component);
                 doc._ids[(string)element.Attribute("id") ?? guid.ToString()] = component;
@@ -59,10 +64,12 @@ namespace Grasshopper.Kernel
             for (int i = 0; i < elements.Count; i++)
             {
                 if (!(doc.Objects[i] is GH_Component component)) continue;
-                foreach (var value in elements[i].Elements("value"))
-                    component.Params.Input[(int)value.Attribute("input")].PersistentData.Clear();
-                foreach (var value in elements[i].Elements("value"))
-                    component.Params.Input[(int)value.Attribute("input")].PersistentData.Add(value.Value);
+                foreach (var values in elements[i].Elements("value").GroupBy(v => (int)v.Attribute("input")))
+                {
+                    var constants = component.Params.Input[values.Key].PersistentData;
+                    constants.Clear();
+                    constants.AddRange(values.Select(v => v.Value));
+                }
                 foreach (var wire in elements[i].Elements("wire"))
                 {
                     var source = (GH_Component)doc.FindObject((string)wire.Attribute("from"));
