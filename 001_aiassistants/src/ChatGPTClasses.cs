@@ -208,11 +208,15 @@ namespace AI.OpenAI
             {
                 // The key is read from the user-level environment variable only while the cache is
                 // empty. ClearApiKey therefore forces a fresh read on the next call. Where there is
-                // no user-level environment (Mono), the process variable of the same name is read.
+                // no user-level environment (not Windows), the process variable of the same name is
+                // read instead.
                 if (string.IsNullOrEmpty(_cachedApiKey))
                 {
-                    _cachedApiKey = System.Environment.GetEnvironmentVariable("OPENAI_API_KEY_RHINO", EnvironmentVariableTarget.User)
-                        ?? System.Environment.GetEnvironmentVariable("OPENAI_API_KEY_RHINO");
+                    _cachedApiKey = System.Environment.GetEnvironmentVariable("OPENAI_API_KEY_RHINO", EnvironmentVariableTarget.User);
+                    if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                    {
+                        _cachedApiKey = System.Environment.GetEnvironmentVariable("OPENAI_API_KEY_RHINO");
+                    }
                 }
                 return _cachedApiKey;
             }
