@@ -54,7 +54,7 @@ namespace AI.OpenAI
 
         }
         /// <summary>
-        /// A string, or a list of ImageContentItem for a user message with an image.
+        /// This holds a string, or a list of ImageContentItem for a user message with an image.
         /// </summary>
         [JsonPropertyName("content")]
         public object Content
@@ -228,9 +228,16 @@ namespace AI.OpenAI
         }
 
         /// <summary>
-        /// The service's address, from the setting OPENAI_BASE_URL (default: the public service).
+        /// This is the service's address from the setting OPENAI_BASE_URL. Without the setting it is
+        /// the public service.
         /// </summary>
-        public static string BaseUrl => (Environment.GetEnvironmentVariable("OPENAI_BASE_URL") ?? "https://api.openai.com/v1").TrimEnd('/');
+        public static string BaseUrl
+        {
+            get
+            {
+                return (Environment.GetEnvironmentVariable("OPENAI_BASE_URL") ?? "https://api.openai.com/v1").TrimEnd('/');
+            }
+        }
 
         private const string PluginTitle = "ai assistants";
 
@@ -306,7 +313,10 @@ namespace AI.OpenAI
                     _requestCount = 0;
                     _lastRequestDate = DateTime.Now;
                     SaveUsageStats(out string errorMessage);
-                    if (!string.IsNullOrEmpty(errorMessage)) Rhino.UI.Dialogs.ShowMessage(errorMessage, PluginTitle);
+                    if (!string.IsNullOrEmpty(errorMessage))
+                    {
+                        Rhino.UI.Dialogs.ShowMessage(errorMessage, PluginTitle);
+                    }
                 }
             }
             catch (Exception ex)
@@ -447,7 +457,8 @@ namespace AI.OpenAI
         }
 
         /// <summary>
-        /// The error of a failed status that is not retried, or null for one that is.
+        /// This returns the error of a failed status that is not retried. A status that is retried
+        /// returns null.
         /// </summary>
         private static string StatusError(HttpResponseMessage responseMessage, int max_retry, int retry_counter)
         {
@@ -489,27 +500,34 @@ namespace AI.OpenAI
         }
 
         /// <summary>
-        /// A completion read whole, with the same status handling and retries as the stream.
+        /// This reads a completion whole. The statuses and retries are handled as in the stream.
         /// </summary>
         public static CompletionResult GetChatGptResponse(CompletionRequest request, string apiKey, int max_retry = 5, int retry_counter = 0)
         {
             var result = Post("/chat/completions", request, apiKey, max_retry, retry_counter, out string json);
-            if (result.IsSuccess) result.Response = System.Text.Json.JsonSerializer.Deserialize<CompletionResponse>(json);
+            if (result.IsSuccess)
+            {
+                result.Response = System.Text.Json.JsonSerializer.Deserialize<CompletionResponse>(json);
+            }
             return result;
         }
 
         /// <summary>
-        /// The embedding of one text with the text-embedding-ada-002 model.
+        /// This returns the embedding of one text from the text-embedding-ada-002 model.
         /// </summary>
         public static CompletionResult GetEmbeddings(string text, string apiKey)
         {
             var result = Post("/embeddings", new { model = "text-embedding-ada-002", input = text }, apiKey, 5, 0, out string json);
-            if (result.IsSuccess) result.Embeddings = System.Text.Json.JsonSerializer.Deserialize<EmbeddingsResponse>(json);
+            if (result.IsSuccess)
+            {
+                result.Embeddings = System.Text.Json.JsonSerializer.Deserialize<EmbeddingsResponse>(json);
+            }
             return result;
         }
 
         /// <summary>
-        /// The JSON array of one embedding per chunk; a failed request throws, so nothing is stored.
+        /// This returns a JSON array with one embedding per chunk. A failed request throws, so
+        /// nothing is stored.
         /// </summary>
         public static string CalculateDocumentEmbeddings(List<string> chunks, string apiKey)
         {
@@ -531,20 +549,29 @@ namespace AI.OpenAI
         /// </summary>
         public static double ComputeCosineSimilarity(List<double> vectorA, List<double> vectorB)
         {
-            if (vectorA == null || vectorB == null || vectorA.Count == 0 || vectorA.Count != vectorB.Count) return 0;
-            double dot = 0, normA = 0, normB = 0;
+            if (vectorA == null || vectorB == null || vectorA.Count == 0 || vectorA.Count != vectorB.Count)
+            {
+                return 0;
+            }
+            double dot = 0;
+            double normA = 0;
+            double normB = 0;
             for (int i = 0; i < vectorA.Count; i++)
             {
                 dot += vectorA[i] * vectorB[i];
                 normA += vectorA[i] * vectorA[i];
                 normB += vectorB[i] * vectorB[i];
             }
-            return normA == 0 || normB == 0 ? 0 : dot / (Math.Sqrt(normA) * Math.Sqrt(normB));
+            if (normA == 0 || normB == 0)
+            {
+                return 0;
+            }
+            return dot / (Math.Sqrt(normA) * Math.Sqrt(normB));
         }
 
         /// <summary>
-        /// Posts a request and reads the reply whole. The trial key is refused here, since it is only
-        /// valid for an attached AI assistant; the statuses are handled as in the stream.
+        /// This posts a request and reads the reply whole. The trial key is refused here, since it is
+        /// only valid for an attached AI assistant. The statuses are handled as in the stream.
         /// </summary>
         private static CompletionResult Post(string path, object body, string apiKey, int max_retry, int retry_counter, out string json)
         {
