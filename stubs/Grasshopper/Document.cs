@@ -20,7 +20,6 @@ namespace Grasshopper.Kernel
         public List<IGH_DocumentObject> Objects { get; } = new List<IGH_DocumentObject>();
         public int ObjectCount => Objects.Count;
         public GH_PreviewMode PreviewMode { get; set; } = GH_PreviewMode.Shaded;
-        public string FilePath { get; private set; }
 
         /// <summary>The object that the definition file names by this id.</summary>
         public IGH_DocumentObject FindObject(string id) => _ids.TryGetValue(id, out var found) ? found : null;
@@ -45,7 +44,7 @@ namespace Grasshopper.Kernel
         /// </summary>
         internal static GH_Document Open(string path)
         {
-            var doc = new GH_Document { FilePath = path };
+            var doc = new GH_Document();
             var elements = XDocument.Load(path).Root.Elements("component").ToList();
             var types = new Dictionary<Guid, Type>();
             foreach (var type in PlugInTypes())
@@ -124,7 +123,6 @@ namespace Grasshopper.GUI
     public class GH_DocumentEditor
     {
         public FormWindowState WindowState { get; set; }
-        public bool Visible { get; set; } = true;
     }
 }
 
@@ -171,7 +169,7 @@ namespace Grasshopper.Plugin
             if (_solverEnabled) Instances.ActiveCanvas.Document?.NewSolution(newSolution);
         }
 
-        public void HideEditor() => Instances.DocumentEditor.Visible = false;
-        public void ShowEditor() => Instances.DocumentEditor.Visible = true;
+        public void HideEditor() { }
+        public void ShowEditor() { }
     }
 }

@@ -13,10 +13,10 @@ using Grasshopper.Kernel.Types;
 namespace Grasshopper.Kernel
 {
     public enum GH_ParamAccess { item, list, tree }
-    public enum GH_RuntimeMessageLevel { Remark, Warning, Error }
+    public enum GH_RuntimeMessageLevel { Warning, Error }
     public enum GH_Exposure { hidden = -1, primary = 2, secondary = 4, tertiary = 8, quarternary = 16, quinary = 32, senary = 64 }
-    public enum GH_PreviewMode { Disabled, Wireframe, Shaded }
-    public enum GH_GetterResult { success, cancel }
+    public enum GH_PreviewMode { Disabled, Shaded }
+    public enum GH_GetterResult { cancel }
 
     public abstract class GH_AssemblyInfo
     {
@@ -44,15 +44,11 @@ namespace Grasshopper.Kernel
             Name = name;
             NickName = nickname;
             Description = description;
-            Category = category;
-            SubCategory = subcategory;
         }
 
         public string Name { get; set; }
         public string NickName { get; set; }
         public string Description { get; set; }
-        public string Category { get; set; }
-        public string SubCategory { get; set; }
         public abstract Guid ComponentGuid { get; }
         public virtual GH_Exposure Exposure => GH_Exposure.primary;
         public virtual IEnumerable<string> Keywords => null;
@@ -69,7 +65,6 @@ namespace Grasshopper.Kernel
     {
         string NickName { get; set; }
         string Description { get; set; }
-        GH_ParamAccess Access { get; set; }
         bool Optional { get; set; }
         GH_Component Owner { get; set; }
         /// <summary>The parameters wired into this one.</summary>
@@ -88,7 +83,6 @@ namespace Grasshopper.Kernel
             : base(name, nickname, description, category, subcategory) { }
 
         public override Guid ComponentGuid => GetType().GUID;
-        public GH_ParamAccess Access { get; set; }
         public bool Optional { get; set; }
         public GH_Component Owner { get; set; }
         public List<IGH_Param> Sources { get; } = new List<IGH_Param>();
@@ -212,7 +206,6 @@ namespace Grasshopper.Kernel
             ((GH_DocumentObject)param).Name = name;
             param.NickName = nickname;
             param.Description = description;
-            param.Access = access;
             if (defaultValue != null) param.PersistentData.Add(defaultValue);
             list.Add(param);
             return list.Count - 1;
@@ -392,9 +385,6 @@ namespace Grasshopper.Kernel.Types
 
     public class GH_String : GH_Goo<string>
     {
-        public GH_String() { }
-        public GH_String(string value) : base(value) { }
-
         /// <summary>Takes the text of any value.</summary>
         public override bool CastFrom(object source)
         {
@@ -423,21 +413,15 @@ namespace Grasshopper.Kernel.Types
 
     public class GH_Guid : GH_Goo<Guid>
     {
-        public GH_Guid() { }
-        public GH_Guid(Guid value) : base(value) { }
     }
 
     public class GH_ObjectWrapper : GH_Goo<object>
     {
-        public GH_ObjectWrapper() { }
         public GH_ObjectWrapper(object value) : base(value) { }
     }
 
     public class GH_Point : GH_Goo<Rhino.Geometry.Point3d>
     {
-        public GH_Point() { }
-        public GH_Point(Rhino.Geometry.Point3d value) : base(value) { }
-
         /// <summary>Also takes the text "x,y,z".</summary>
         public override bool CastFrom(object source)
         {
@@ -475,7 +459,6 @@ namespace Grasshopper.Kernel.Data
 
         public IList<GH_Path> Paths => _paths;
         public bool IsEmpty => _branches.Values.All(b => b.Count == 0);
-        public int DataCount => _branches.Values.Sum(b => b.Count);
 
         public List<T> get_Branch(GH_Path path) => _branches.TryGetValue(path, out var branch) ? branch : null;
         IList IGH_Structure.get_Branch(GH_Path path) => get_Branch(path);

@@ -69,9 +69,8 @@ public class OpenAIStandIn : IDisposable
             }
             else if (request.HttpMethod == "POST" && path == "/v1/embeddings")
             {
-                var input = JObject.Parse(ReadText(request))["input"];
-                var texts = input is JArray array ? array.Select(t => (string)t).ToList() : new List<string> { (string)input };
-                var data = texts.Select((text, i) => new JObject { ["object"] = "embedding", ["index"] = i, ["embedding"] = new JArray(Embed(text)) });
+                var text = (string)JObject.Parse(ReadText(request))["input"];
+                var data = new JObject { ["object"] = "embedding", ["index"] = 0, ["embedding"] = new JArray(Embed(text)) };
                 Reply(response, 200, new JObject { ["object"] = "list", ["data"] = new JArray(data), ["model"] = "text-embedding-ada-002" });
             }
             else if (request.HttpMethod == "POST" && path == "/v1/chat/completions")

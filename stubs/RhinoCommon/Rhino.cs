@@ -91,8 +91,8 @@ namespace Rhino.DocObjects.Tables
 
 namespace Rhino.Commands
 {
-    public enum Result { Success, Cancel, Nothing, Failure }
-    public enum RunMode { Interactive, Scripted }
+    public enum Result { Success, Failure }
+    public enum RunMode { Scripted }
 
     public abstract class Command
     {
@@ -173,10 +173,9 @@ namespace Rhino.UI
 
 namespace RhinoWindows.Controls
 {
-    /// <summary>Stand-in for the WPF panel host; WPF does not run here, so it only keeps the content.</summary>
+    /// <summary>Stand-in for the WPF panel host; WPF does not run here, so it shows nothing.</summary>
     public class WpfElementHost
     {
-        public WpfElementHost(object content, object dataContext) { Content = content; }
-        public object Content { get; }
+        public WpfElementHost(object content, object dataContext) { }
     }
 }
