@@ -108,16 +108,6 @@ public class OpenAITests
     }
 
     [Fact]
-    public void CosineSimilarityIsZeroForDifferentLengthsEmptyAndZeroVectors()
-    {
-        var a = new List<double> { 1, 2, 3 };
-        Assert.Equal(1.0, OpenAIHelper.ComputeCosineSimilarity(a, new List<double> { 2, 4, 6 }), 9);
-        Assert.Equal(0, OpenAIHelper.ComputeCosineSimilarity(a, new List<double> { 1, 2 }));
-        Assert.Equal(0, OpenAIHelper.ComputeCosineSimilarity(new List<double>(), new List<double>()));
-        Assert.Equal(0, OpenAIHelper.ComputeCosineSimilarity(a, new List<double> { 0, 0, 0 }));
-    }
-
-    [Fact]
     public void GetEmbeddingsComponentGivesOneBranchPerText()
     {
         Service.Use();

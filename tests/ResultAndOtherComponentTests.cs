@@ -70,10 +70,12 @@ public class ResultAndOtherComponentTests
         var doc = Gh.Open(
             Gh.Component<Component_Other_Similarity>("same", "0=1", "0=0", "0=2", "1=2", "1=0", "1=4"),
             Gh.Component<Component_Other_Similarity>("orthogonal", "0=1", "0=0", "1=0", "1=1"),
-            Gh.Component<Component_Other_Similarity>("lengths", "0=1", "0=1", "1=1"));
+            Gh.Component<Component_Other_Similarity>("lengths", "0=1", "0=1", "1=1"),
+            Gh.Component<Component_Other_Similarity>("zero", "0=1", "0=2", "1=0", "1=0"));
         Assert.Equal(1.0, double.Parse(doc.Get<Component_Other_Similarity>("same").Out(0).Single()), 6);
         Assert.Equal(new[] { "0" }, doc.Get<Component_Other_Similarity>("orthogonal").Out(0));
         Assert.Equal(new[] { "0" }, doc.Get<Component_Other_Similarity>("lengths").Out(0));
+        Assert.Equal(new[] { "0" }, doc.Get<Component_Other_Similarity>("zero").Out(0));
     }
 
     [Fact]
