@@ -69,7 +69,9 @@ public class DefinitionComponentTests
         var doc = Gh.Open(
             Gh.Component<Component_InputNumber>("inside", "0=f", "1=width", "2=Width.", "3=2.5", "5=1", "6=3"),
             Gh.Component<Component_InputNumber>("outside", "0=f", "1=width", "2=Width.", "3=4", "5=1", "6=3"),
-            Gh.Component<Component_InputNumber>("unlimited", "0=f", "1=width", "2=Width.", "3=-40"));
+            Gh.Component<Component_InputNumber>("unlimited", "0=f", "1=width", "2=Width.", "3=-40"),
+            Gh.Component<Component_InputNumber>("above", "0=f", "1=width", "2=Width.", "3=5", "5=1"),
+            Gh.Component<Component_InputNumber>("copy", "0=f", "1=depth", "2=Depth.", "3<-inside:0"));
         var inside = Assert.IsType<GPTInputNumber>(doc.Get<Component_InputNumber>("inside").Input);
         Assert.Equal((2.5, 1.0, 3.0), (inside.Value, inside.MinValue, inside.MaxValue));
         var outside = doc.Get<Component_InputNumber>("outside");
@@ -77,6 +79,9 @@ public class DefinitionComponentTests
         Assert.Equal(new[] { "Check that test value belongs to the intended interval of the parameter." }, outside.Warnings());
         Assert.Empty(outside.Out(0));
         Assert.Equal(new[] { "-40" }, doc.Get<Component_InputNumber>("unlimited").Out(0));
+        Assert.Equal(new[] { "5" }, doc.Get<Component_InputNumber>("above").Out(0));
+        // A GPT input wired into a number parameter is converted to its number.
+        Assert.Equal(2.5, Assert.IsType<GPTInputNumber>(doc.Get<Component_InputNumber>("copy").Input).Value);
 
         outside.Debug = false;
         outside.Value = "7.5";
@@ -118,5 +123,12 @@ public class DefinitionComponentTests
         array.Value = "[\"x\", \"y\", \"z\"]";
         Gh.Solve();
         Assert.Equal(new[] { "x", "y", "z" }, array.Out(0));
+        foreach (var (json, items) in new[] { ("[\"a, b\", [1, 2]]", new[] { "a, b", "[1, 2]" }), ("[]", new string[0]) })
+        {
+            array.Debug = false;
+            array.Value = json;
+            Gh.Solve();
+            Assert.Equal(items, array.Out(0));
+        }
     }
 }

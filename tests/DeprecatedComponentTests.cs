@@ -13,6 +13,7 @@ public class DeprecatedComponentTests
             Gh.Component<Component_Instruction_OBSOLETE>("instruction", "0=Design boxes.", "1=make_box", "2=Makes a box."),
             Gh.Component<Component_InputString_OBSOLETE>("colour", "0=colour", "1=Colour.", "2=red", "4=red", "4=blue"),
             Gh.Component<Component_InputNumber_OBSOLETE>("width", "0=width", "1=Width.", "2=2", "4=1", "5=3"),
+            Gh.Component<Component_InputNumber_OBSOLETE>("above", "0=width", "1=Width.", "2=5", "4=1"),
             Gh.Component<Component_InputBool_OBSOLETE>("hollow", "0=hollow", "1=Hollow.", "2=true"),
             Gh.Component<Component_InputArray_OBSOLETE>("colours", "0=colours", "1=Colours.", "2<-colour:0", "4=1"),
             Gh.Component<Component_InputArray_OBSOLETE>("crossed", "0=colours", "1=Colours.", "2<-colour:0", "4=3", "5=2"),
@@ -22,6 +23,7 @@ public class DeprecatedComponentTests
         Assert.Equal(("Design boxes.", "make_box", "Makes a box."), (instruction.InstructionText, instruction.FunctionName, instruction.FunctionDescription));
         Assert.Equal(new[] { "red", "blue" }, Assert.IsType<GPTInputString>(doc.Get<Component_InputString_OBSOLETE>("colour").Input).Enum);
         Assert.Equal(3.0, Assert.IsType<GPTInputNumber>(doc.Get<Component_InputNumber_OBSOLETE>("width").Input).MaxValue);
+        Assert.Equal(new[] { "5" }, doc.Get<Component_InputNumber_OBSOLETE>("above").Out(0));
         Assert.True(Assert.IsType<GPTInputBool>(doc.Get<Component_InputBool_OBSOLETE>("hollow").Input).Value);
         var colours = doc.Get<Component_InputArray_OBSOLETE>("colours");
         Assert.Equal(new[] { "red" }, colours.Out(0));

@@ -116,7 +116,8 @@ namespace Grasshopper.Kernel
                 if (preferred != null) return preferred;
             }
             catch (Exception) { }
-            var target = InstantiateT();
+            // As in Grasshopper, CastTo is handed a default (null) target of the requested type.
+            T target = null;
             if (data is IGH_Goo goo && goo.CastTo(ref target) && target != null) return target;
             target = InstantiateT();
             return target.CastFrom(data is IGH_Goo wrapped ? wrapped.ScriptVariable() : data) ? target : null;

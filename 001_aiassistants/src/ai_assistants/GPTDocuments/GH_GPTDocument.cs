@@ -86,7 +86,7 @@ namespace ai_assistants.GPTDocuments
         /// Converts the GH_GPTDocument to its string representation.
         /// </summary>
         /// <returns>A string representation of the GH_GPTDocument.</returns>
-        public override string ToString() => Value.ToString();
+        public override string ToString() => Value?.ToString() ?? "";
         #endregion Methods, Properties & Indexers
     }
 }

@@ -87,7 +87,7 @@ namespace ai_assistants.GPTInputs
         /// Converts the GH_GPTInput to its string representation.
         /// </summary>
         /// <returns>A string representation of the GH_GPTInput.</returns>
-        public override string ToString() => Value.ToString();
+        public override string ToString() => Value?.ToString() ?? "";
 
         /// <summary>
         /// Casts the GH_GPTInput to a different object type.
@@ -97,24 +97,24 @@ namespace ai_assistants.GPTInputs
         /// <returns>A boolean indicating the success of the casting operation.</returns>
         public override bool CastTo<Q>(ref Q target)
         {
-            // Dispatch depends on the runtime type of the existing target instance. A null target
-            // matches no branch, and the cast fails.
-            if (target is GH_Point)
+            // Dispatch depends on the requested type, since Grasshopper passes a default (null)
+            // target.
+            if (typeof(Q) == typeof(GH_Point))
             {
                 return Value.ToGH_Point(ref target);
             }
 
-            if (target is GH_Integer)
+            if (typeof(Q) == typeof(GH_Integer))
             {
                 return Value.ToGH_Integer(ref target);
             }
 
-            if (target is GH_Number)
+            if (typeof(Q) == typeof(GH_Number))
             {
                 return Value.ToGH_Number(ref target);
             }
 
-            if (target is GH_Boolean)
+            if (typeof(Q) == typeof(GH_Boolean))
             {
                 return Value.ToGH_Bool(ref target);
             }

@@ -195,18 +195,15 @@ namespace ai_assistants.GUI
         {
             try
             {
-                // Trim [ and ] from the start and end of the string
-                string trimmedString = jsonArrayString.Trim('[', ']');
-
-                // Split the string by commas
-                string[] splitter = trimmedString.Split(','); // creates string with apostrophs and blanks
-
                 List<string> stringArrayColumn = new List<string>();
-                // Trim spaces and quotes from each element
-                foreach (var jString in splitter)
+                // Each element of the JSON array is one item: a string gives its text, so commas
+                // inside it stay, and any other element, a nested array too, its JSON text.
+                using (JsonDocument document = JsonDocument.Parse(jsonArrayString))
                 {
-                    string trimmedString2 = jString.Trim(' ', '\u0022');
-                    stringArrayColumn.Add(trimmedString2);
+                    foreach (JsonElement element in document.RootElement.EnumerateArray())
+                    {
+                        stringArrayColumn.Add(element.ValueKind == JsonValueKind.String ? element.GetString() : element.GetRawText());
+                    }
                 }
 
                 return stringArrayColumn.ToArray();
@@ -215,7 +212,7 @@ namespace ai_assistants.GUI
             catch (Exception ex)
             {
                 Console.WriteLine("An error occurred: " + ex.Message);
-                // A null input throws in Trim and ends up here as an empty array.
+                // A null input or text that is not a JSON array ends up here as an empty array.
                 return new string[0]; // Return an empty array in case of error
             }
         }

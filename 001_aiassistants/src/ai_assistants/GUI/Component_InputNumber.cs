@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using System.Drawing;
@@ -103,22 +104,23 @@ namespace ai_assistants.GUI
                     input.Required = required;
                 }
 
-                // Locals stay 0 when unconnected and the interval check below relies on that.
-                double minValue = 0;
+                // An unconnected limit leaves the input's 0, while its local is unbounded, so the
+                // interval check below applies only the limits that are given.
+                double minValue = double.NegativeInfinity;
                 if (DA.GetData(5, ref minValue))
                 {
                     input.MinValue = minValue;
                 }
 
-                double maxValue = 0;
+                double maxValue = double.PositiveInfinity;
                 if (DA.GetData(6, ref maxValue))
                 {
                     input.MaxValue = maxValue;
                 }
 
                 // Runs only when either limit is nonzero; both 0 means unlimited. With only min 5
-                // given, max stays 0 and any value of 5 or more is rejected because it exceeds 0.
-                if ((minValue != 0 || maxValue != 0) && (value < minValue || value > maxValue))
+                // given, any value of 5 or more passes.
+                if ((input.MinValue != 0 || input.MaxValue != 0) && (value < minValue || value > maxValue))
                 {
 
                     this.Debug = true;
@@ -178,9 +180,9 @@ namespace ai_assistants.GUI
         public static double ConvertStringToDouble(string input)
         {
             double result;
-            // Double.TryParse uses the current culture, so "1.5" may fail on machines that use a
-            // comma separator and yield 0.
-            bool success = Double.TryParse(input, out result);
+            // The value is JSON number text, so it is read with the invariant culture whatever the
+            // machine's decimal separator.
+            bool success = Double.TryParse(input, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result);
 
             if (success)
             {

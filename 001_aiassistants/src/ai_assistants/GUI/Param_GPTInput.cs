@@ -53,8 +53,8 @@ namespace ai_assistants.GUI
             {
                 // Other goo is unwrapped and its value cast to GPTInput. A value of any other type
                 // makes that cast throw.
-                GH_Goo<object> tempData = data as GH_Goo<object>;
-                return new GH_GPTInput((GPTInput)tempData.Value);
+                IGH_Goo tempData = (IGH_Goo)data;
+                return new GH_GPTInput((GPTInput)tempData.ScriptVariable());
             }
             else
                 throw new Exception("Cast to IGrassGPTInput impossible.");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Text.Json;
 using Grasshopper.Kernel;
 using ai_assistants_gh.Properties;
 using ai_assistants.UIWidgets;
@@ -152,24 +153,22 @@ namespace ai_assistants_gh.Deprecated
         public override GH_Exposure Exposure => GH_Exposure.hidden;
         public override Guid ComponentGuid => new Guid("bf020338-05bb-4d1d-b26e-d3e173e97838");
         /// <summary>
-        /// Strips brackets, splits on commas and trims spaces and quotes, e.g. "[\"a\", \"b\"]"
-        /// gives a and b; items that contain commas are split apart.
+        /// Reads each element of the JSON array, e.g. "[\"a\", \"b, c\"]" gives a and b, c; an
+        /// element that is not a string, a nested array too, gives its JSON text.
         /// </summary>
         public static string[] ConvertJsonArrayToStringArray(string jsonArrayString)
         {
-            // A null input throws in Trim and ends up as an empty array instead of an exception.
+            // A null input or text that is not a JSON array ends up as an empty array instead of
+            // an exception.
             try
             {
-                // Quitar los caracteres de corchete y dividir en partes
-                string cleanedString = jsonArrayString.Trim(new char[] { '[', ']' });
-                string[] parts = cleanedString.Split(',');
-
-                // Limpiar cada parte y asegurarse de que est√© correctamente formateada
                 List<string> stringArray = new List<string>();
-                foreach (string part in parts)
+                using (JsonDocument document = JsonDocument.Parse(jsonArrayString))
                 {
-                    string cleanedPart = part.Trim(new char[] { ' ', '\"' });
-                    stringArray.Add(cleanedPart);
+                    foreach (JsonElement part in document.RootElement.EnumerateArray())
+                    {
+                        stringArray.Add(part.ValueKind == JsonValueKind.String ? part.GetString() : part.GetRawText());
+                    }
                 }
 
                 return stringArray.ToArray(); // Convertir la lista a un array de strings

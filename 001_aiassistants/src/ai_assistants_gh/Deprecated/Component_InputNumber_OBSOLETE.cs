@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using Grasshopper.Kernel;
 using ai_assistants_gh.Properties;
 using ai_assistants.GUI;
@@ -95,20 +96,20 @@ namespace ai_assistants_gh.Deprecated
                         GPTInputNumberObj.Required = GH_Required;
                     }
                     // Obtener datos del input MinValue
-                    var GH_MinValue = 0.0;
+                    // An unwired limit leaves the input's 0, while its local is unbounded.
+                    var GH_MinValue = double.NegativeInfinity;
                     if (DA.GetData(4, ref GH_MinValue))
                     {
                         GPTInputNumberObj.MinValue = GH_MinValue;
                     }
-                    var GH_MaxValue = 0.0;
+                    var GH_MaxValue = double.PositiveInfinity;
                     if (DA.GetData(5, ref GH_MaxValue))
                     {
                         GPTInputNumberObj.MaxValue = GH_MaxValue;
                     }
                     // The range check runs only when min or max is nonzero; with both left at 0
-                    // any test value passes. With only Min 5 given, max stays 0 and every value
-                    // fails.
-                    if (GH_MinValue != 0.0 || GH_MaxValue != 0.0)
+                    // any test value passes. With only Min 5 given, any value of 5 or more passes.
+                    if (GPTInputNumberObj.MinValue != 0.0 || GPTInputNumberObj.MaxValue != 0.0)
                     {
                         if (GH_Value < GH_MinValue || GH_Value > GH_MaxValue)
                         {
@@ -142,12 +143,11 @@ namespace ai_assistants_gh.Deprecated
         public override GH_Exposure Exposure => GH_Exposure.hidden;
         public override Guid ComponentGuid => new Guid("bbba56d8-90a6-463b-8282-49fd270d99f6");
         /// <summary>
-        /// Uses the current culture's number format, so "1,5" and "1.5" parse differently depending
-        /// on locale.
+        /// Reads JSON number text with the invariant culture, so "1.5" is 1.5 on every machine.
         /// </summary>
         public static double ConvertStringToDouble(string input)
         {
-            if (double.TryParse(input, out double result))
+            if (double.TryParse(input, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double result))
             {
                 return result;
             }
