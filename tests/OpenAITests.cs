@@ -127,6 +127,13 @@ public class OpenAITests
         process.Set(0, false);
         Gh.Solve();
         Assert.Equal(new[] { "one", "twothree" }, process.Out(0));
+
+        // A refused request is a warning, and none of its text is taken for a rewritten chunk.
+        Service.Use("not-a-key");
+        process.Set(0, true);
+        Gh.Solve();
+        Assert.Equal(new[] { "" }, process.Out(0));
+        Assert.Equal(new[] { "Completion request failed.", "Completion request failed." }, process.Warnings());
     }
 
     [Fact]

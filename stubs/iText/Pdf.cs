@@ -35,14 +35,25 @@ namespace iText.Kernel.Pdf.Canvas.Parser.Listener
 {
     public interface ITextExtractionStrategy { }
 
-    /// <summary>The page's text in content order.</summary>
-    public class SimpleTextExtractionStrategy : ITextExtractionStrategy { }
+    /// <summary>
+    /// Collects the text of the pages it is given, in content order; like iText's listener, it
+    /// keeps what it has collected.
+    /// </summary>
+    public class SimpleTextExtractionStrategy : ITextExtractionStrategy
+    {
+        internal System.Text.StringBuilder Text { get; } = new System.Text.StringBuilder();
+    }
 }
 
 namespace iText.Kernel.Pdf.Canvas.Parser
 {
     public static class PdfTextExtractor
     {
-        public static string GetTextFromPage(PdfPage page, Listener.ITextExtractionStrategy strategy) => page.Page.Text;
+        /// <summary>Adds the page's text to the strategy and returns all that it holds.</summary>
+        public static string GetTextFromPage(PdfPage page, Listener.ITextExtractionStrategy strategy)
+        {
+            var collected = ((Listener.SimpleTextExtractionStrategy)strategy).Text.Append(page.Page.Text);
+            return collected.ToString();
+        }
     }
 }

@@ -119,6 +119,11 @@ namespace ai_assistants.GPTDocuments
             // "beam"].
             List<string> keywords = keywordCsv.Split(new[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries)
                                            .Select(k => k.Trim().ToLower()).ToList();
+            // Text of commas alone gives no keyword, and like a blank list returns every chunk.
+            if (keywords.Count == 0)
+            {
+                return GetAllChunksAndEmbeddings(dbPath);
+            }
 
             string dbConnection = $"Data Source={dbPath};Version=3;";
             using (var conn = new SQLiteConnection(dbConnection))

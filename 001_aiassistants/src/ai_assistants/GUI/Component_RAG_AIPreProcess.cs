@@ -75,8 +75,8 @@ namespace ai_assistants.GUI
         }
 
         /// <summary>
-        /// Returns either the model's reply or an error text; error texts are concatenated into the
-        /// output like normal replies.
+        /// Returns the model's reply; on an error it reports a warning and returns an empty text,
+        /// so nothing of the error is joined into the output.
         /// </summary>
         private string ProcessChunk(string chunk, string prompt)
         {
@@ -102,7 +102,8 @@ namespace ai_assistants.GUI
             string apiKey = OpenAIHelper.GetApiKey(out string keyRetrievalMessage);
             if (!string.IsNullOrEmpty(keyRetrievalMessage))
             {
-                return keyRetrievalMessage;
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, keyRetrievalMessage);
+                return "";
             }
 
             // The call is made with 5 and 0 as its last two arguments.
@@ -112,25 +113,28 @@ namespace ai_assistants.GUI
             return result;
         }
         /// <summary>
-        /// Each failure case returns a distinct message instead of throwing, so one bad chunk does
-        /// not abort the loop.
+        /// Each failure case reports a distinct warning and returns an empty text instead of
+        /// throwing, so one bad chunk does not abort the loop.
         /// </summary>
         public string ProcessCompletionResponse(AI.OpenAI.OpenAIHelper.CompletionResult result)
         {
             if (!result.IsSuccess || result.Response == null)
             {
-                return "Completion request failed.";
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Completion request failed.");
+                return "";
             }
 
             CompletionResponse completionResponse = result.Response; // Direct access to Response
             if (completionResponse == null)
             {
-                return "No response data available.";
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "No response data available.");
+                return "";
             }
 
             if (completionResponse.Choices == null || !completionResponse.Choices.Any())
             {
-                return "Response contains no choices.";
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Response contains no choices.");
+                return "";
             }
 
             // Assuming the first choice is what we want to process

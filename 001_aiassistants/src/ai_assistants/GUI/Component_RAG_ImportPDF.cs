@@ -86,8 +86,6 @@ namespace ai_assistants.GUI
             using (iText.Kernel.Pdf.PdfReader reader = new iText.Kernel.Pdf.PdfReader(inputPath))
             using (iText.Kernel.Pdf.PdfDocument pdfDoc = new iText.Kernel.Pdf.PdfDocument(reader))
             {
-                // One strategy instance is reused for every page.
-                var strategy = new iText.Kernel.Pdf.Canvas.Parser.Listener.SimpleTextExtractionStrategy();
                 if (!string.IsNullOrEmpty(outputPath))
                 {
                     using (StreamWriter writer = new StreamWriter(outputPath))
@@ -96,7 +94,9 @@ namespace ai_assistants.GUI
                         // inclusive.
                         for (int page = 1; page <= pdfDoc.GetNumberOfPages(); page++)
                         {
-                            string pageText = iText.Kernel.Pdf.Canvas.Parser.PdfTextExtractor.GetTextFromPage(pdfDoc.GetPage(page), strategy);
+                            // A strategy collects the text of every page it is given, so each
+                            // page gets its own.
+                            string pageText = iText.Kernel.Pdf.Canvas.Parser.PdfTextExtractor.GetTextFromPage(pdfDoc.GetPage(page), new iText.Kernel.Pdf.Canvas.Parser.Listener.SimpleTextExtractionStrategy());
                             // Pages are written back to back with no separator added between them.
                             writer.Write(pageText);
                             text += pageText;
@@ -107,7 +107,7 @@ namespace ai_assistants.GUI
                 {
                     for (int page = 1; page <= pdfDoc.GetNumberOfPages(); page++)
                     {
-                        string pageText = iText.Kernel.Pdf.Canvas.Parser.PdfTextExtractor.GetTextFromPage(pdfDoc.GetPage(page), strategy);
+                        string pageText = iText.Kernel.Pdf.Canvas.Parser.PdfTextExtractor.GetTextFromPage(pdfDoc.GetPage(page), new iText.Kernel.Pdf.Canvas.Parser.Listener.SimpleTextExtractionStrategy());
                         text += pageText;
                     }
                 }

@@ -189,8 +189,8 @@ namespace ai_assistants.GUI
         }
 
         /// <summary>
-        /// Sends the instruction as the system message and the prompt as the user message; failures
-        /// come back as text, not exceptions.
+        /// Sends the instruction as the system message and the prompt as the user message; a
+        /// failure is reported as a warning and gives an empty text, not an exception.
         /// </summary>
         private string GetResponse(string prompt, string instruction, string model = "gpt-4o-mini")
         {
@@ -209,8 +209,8 @@ namespace ai_assistants.GUI
             apiKey = AI.OpenAI.OpenAIHelper.GetApiKey(out errorMessage);
             if (!string.IsNullOrEmpty(errorMessage))
             {
-                // An API key error is returned as if it were the model's answer.
-                return errorMessage;
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, errorMessage);
+                return "";
             }
 
             // The two numeric arguments are passed through to the helper as given.
@@ -222,23 +222,26 @@ namespace ai_assistants.GUI
 
         public string ProcessCompletionResponse(OpenAIHelper.CompletionResult result)
         {
-            // Each failure case returns a fixed message string that callers cannot tell apart from
-            // a real answer.
+            // Each failure case reports its own warning and returns an empty text, so no error
+            // text is taken for keywords or a verdict.
             if (!result.IsSuccess || result.Response == null)
             {
-                return "Completion request failed.";
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Completion request failed.");
+                return "";
             }
 
             CompletionResponse completionResponse = result.Response;
 
             if (completionResponse == null)
             {
-                return "No response data available.";
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "No response data available.");
+                return "";
             }
 
             if (completionResponse.Choices == null || !completionResponse.Choices.Any())
             {
-                return "Response contains no choices.";
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Response contains no choices.");
+                return "";
             }
 
             // Only the first choice is used.
