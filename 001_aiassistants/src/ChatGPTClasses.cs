@@ -406,7 +406,9 @@ namespace AI.OpenAI
                 {
                     IgnoreNullValues = true,
                 };
-                using (var httpClient = new HttpClient())
+                // The handler is not disposed with the client: the caller reads the streamed reply
+                // through its connection after this returns.
+                using (var httpClient = new HttpClient(new HttpClientHandler(), false))
                 {
                     var httpReq = new HttpRequestMessage(HttpMethod.Post, BaseUrl + "/chat/completions")
                     {

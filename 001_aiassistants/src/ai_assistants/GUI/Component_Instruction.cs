@@ -93,7 +93,7 @@ namespace ai_assistants.GUI
         /// <summary>
         /// Provides an Icon for the component.
         /// </summary>
-        protected override System.Drawing.Bitmap Icon => ai_assistants.Properties.Resources.icon_gpt_instruction;
+        protected override System.Drawing.Bitmap Icon => ai_assistants_gh.Properties.Resources.icon_gpt_instruction;
 
         /// <summary>
         /// Gets the Exposure property.
