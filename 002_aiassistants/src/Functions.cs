@@ -44,14 +44,25 @@ namespace ai_assistants
                 }
 
                 // The model may send several argument objects back to back. Counting braces splits
-                // them, so "{"a":1}{"a":2}" becomes two items, each run separately.
+                // them, so "{"a":1}{"a":2}" becomes two items, each run separately. Braces inside a
+                // string value are not counted, and whitespace between the objects is left out.
                 List<string> jsonObjects = new List<string>();
                 int braceCount = 0;
+                bool inString = false;
+                bool escaped = false;
                 StringBuilder jsonObject = new StringBuilder();
                 foreach (var c in arguments)
                 {
-                    if (c == '{') braceCount++;
-                    if (c == '}') braceCount--;
+                    if (inString)
+                    {
+                        if (escaped) escaped = false;
+                        else if (c == '\\') escaped = true;
+                        else if (c == '"') inString = false;
+                    }
+                    else if (c == '"') inString = true;
+                    else if (c == '{') braceCount++;
+                    else if (c == '}') braceCount--;
+                    if (braceCount == 0 && jsonObject.Length == 0 && char.IsWhiteSpace(c)) continue;
 
                     jsonObject.Append(c);
 
