@@ -45,8 +45,8 @@ namespace ai_assistants
             get
             {
                 // Any backslash counts as LaTeX, so "\frac{1}{2}" and a Windows path both return
-                // true.
-                return Content.Contains("\\");
+                // true; a message without content is not LaTeX.
+                return Content != null && Content.Contains("\\");
             }
         }
         public bool UploadedImage { 

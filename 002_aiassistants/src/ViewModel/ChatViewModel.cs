@@ -14,6 +14,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Reflection;
 using System.Timers;
+using System.Threading.Tasks;
 using System.Windows.Threading;
 using System.Net.Http;
 using Grasshopper.Kernel;
@@ -205,7 +206,7 @@ namespace ai_assistants.ViewModel
             try
             {
                 RefreshChatCommand = new RelayCommand(ClearChat);
-                SendMessageCommand = new RelayCommand(SendMessageWithFunctions);
+                SendMessageCommand = new RelayCommand(() => _ = SendMessageWithFunctions());
                 ToggleRecordingCommand = new RelayCommand(ToggleRecording);
                 BrowseFileCommand = new RelayCommand(OpenFileDialog);
                 ReleaseFileCommand = new RelayCommand(ReleaseFile);
@@ -441,7 +442,7 @@ namespace ai_assistants.ViewModel
             _all_messages.Clear();
             _add_instruction();
         }
-        public async void SendMessageWithFunctions()
+        public async Task SendMessageWithFunctions()
         {
             try
             {
@@ -504,11 +505,11 @@ namespace ai_assistants.ViewModel
                 {
                     _update_instruction(_instructionToUpdate);
                     _instructionToUpdate = "";
+                    // The request was built before, so it takes the replaced system message now.
+                    // The request sending the tool result thus runs under the new instruction.
+                    request.Messages = _all_messages.Select(x => x.ToChatGPTMessage()).ToList();
                 }
 
-                // The request is built from _all_messages before _update_instruction runs, so a
-                // replaced system message first takes effect on the following request, not this
-                // one.
                 var result = await OpenAIHelper.GetChatGptStreamAsync(request, GHDocument.FileName);
             
                 if (result.IsSuccess)
@@ -616,11 +617,9 @@ namespace ai_assistants.ViewModel
                                 // from being read, and the outer finally then runs as well.
                                 _isFunctionResult = true; // preparing for function result
 
-                                // This async void call is not awaited, so the outer finally runs
-                                // as soon as the inner call reaches its first await. It clears
-                                // _isFunctionResult and re-enables the UI while the follow-up
-                                // request is still streaming.
-                                SendMessageWithFunctions();
+                                // The follow-up is awaited, so the outer finally re-enables the UI
+                                // and resets the image counter only once it has been streamed.
+                                await SendMessageWithFunctions();
                             
                                 return;
                             }
@@ -759,7 +758,7 @@ namespace ai_assistants.ViewModel
                 var byteArray = await _audioService.ReadFileAsync(audioFilePath);
                 string transcription = await _audioService.SpeechToText(byteArray);
                 UserInput = transcription;
-                SendMessageWithFunctions();
+                await SendMessageWithFunctions();
             }
             catch (Exception ex)
             {
@@ -775,10 +774,12 @@ namespace ai_assistants.ViewModel
                     Filter = "Grasshopper files (*.gh)|*.gh|All files (*.*)|*.*" // Set the file filter
                 };
 
-                // The chat is reset before the new file's metadata is stored, so the old
-                // instruction from a previously loaded file is not carried into the new history.
+                // The old instruction is cleared and the chat reset before the new file's metadata
+                // is stored, so the instruction of a previously loaded file is not carried into
+                // the new history.
                 if (openFileDialog.ShowOpenDialog())
                 {
+                    GHDocument.AIInstruction = "";
                     reset_chat();
                     GHDocument.FilePath = openFileDialog.FileName; // Store the path
                     GHDocument.LastModified = File.GetLastWriteTime(openFileDialog.FileName);
@@ -810,7 +811,7 @@ namespace ai_assistants.ViewModel
 
                     SelectedTabIndex = 0;
                     // The file's instruction is added as a system message after reset_chat ran
-                    // with the old or empty instruction. It must end up at index 0, because
+                    // with the instruction cleared. It must end up at index 0, because
                     // _update_instruction overwrites _all_messages[0].
                     if (GHDocument.AIInstruction != "")
                     {

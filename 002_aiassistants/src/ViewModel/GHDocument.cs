@@ -91,7 +91,7 @@ namespace ai_assistants.ViewModel
             set
             {
                 _aiInstruction = value;
-                NotifyStaticPropertyChanged("_aiInstruction");
+                NotifyStaticPropertyChanged(nameof(AIInstruction));
             }
         }
 
@@ -101,7 +101,7 @@ namespace ai_assistants.ViewModel
             set
             {
                 _dynamicInstruction = value;
-                NotifyStaticPropertyChanged("_dynamicInstruction");
+                NotifyStaticPropertyChanged(nameof(DynamicInstruction));
             }
         }
 

@@ -61,6 +61,20 @@ namespace ai_assistants.ViewModel
         }
 
         /// <summary>
+        /// Attaches the handler again when the panel is loaded after it was unloaded; removing it
+        /// first keeps it attached once.
+        /// </summary>
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                (DataContext as ChatViewModel).Messages.CollectionChanged -= Messages_CollectionChanged;
+                (DataContext as ChatViewModel).Messages.CollectionChanged += Messages_CollectionChanged;
+            }
+            catch (Exception ex) { Rhino.UI.Dialogs.ShowMessage("Error loading user control: " + ex.Message, GPTRhinocerosPlugIn.PluginTitle); }
+        }
+
+        /// <summary>
         /// Detaching here lets the view model's collection stop holding this view through the
         /// handler.
         /// </summary>
@@ -88,6 +102,8 @@ namespace ai_assistants.ViewModel
                     // when Enter sends the message.
                     e.Handled = true;
 
+                    // The input is read again from the box, as the keystrokes gave it only roughly.
+                    UpdateUserTextInput();
                     // Check if the command can be executed
                     if ((DataContext as ChatViewModel).SendMessageCommand.CanExecute(null))
                     {
@@ -147,7 +163,7 @@ namespace ai_assistants.ViewModel
             // The name has millisecond precision. Two pastes within the same millisecond share a
             // name, and FileMode.Create overwrites the first file.
             var filePath = Path.Combine(directoryPath, $"upload_image_{timestamp}.png");
-            // The path is recorded before the file is written, so it stays set even when the save
+            // The path is recorded before the file is written, and cleared again when the save
             // below throws.
             cs.CurrentImagePath = filePath;
             try
@@ -165,7 +181,12 @@ namespace ai_assistants.ViewModel
                     ((PastedImage.Parent as Grid)).ColumnDefinitions[1].Width = new GridLength(100);  // Set second column width to 100
                 });
             }
-            catch (Exception ex) { Rhino.UI.Dialogs.ShowMessage("Error saving image: " + ex.Message, GPTRhinocerosPlugIn.PluginTitle); }
+            catch (Exception ex)
+            {
+                cs.CurrentImagePath = "";
+                Rhino.UI.Dialogs.ShowMessage("Error saving image: " + ex.Message, GPTRhinocerosPlugIn.PluginTitle);
+                return;
+            }
 
             this.Dispatcher.Invoke(() =>
             {
@@ -203,8 +224,10 @@ namespace ai_assistants.ViewModel
                     if (clipboardImage != null)
                     {
                         // Convert BitmapSource to Bitmap and save to file
-                        var bitmap = ConvertBitmapSourceToBitmap(clipboardImage);
-                        SaveImageToFile(bitmap);
+                        using (var bitmap = ConvertBitmapSourceToBitmap(clipboardImage))
+                        {
+                            SaveImageToFile(bitmap);
+                        }
               
                         // Handled is set only after an image is saved. Otherwise the RichTextBox's
                         // default paste still runs.
@@ -245,7 +268,10 @@ namespace ai_assistants.ViewModel
                 // A GDI+ Bitmap built from a stream needs that stream open for its whole life.
                 // Copying into a second Bitmap detaches it from the MemoryStream, which is
                 // disposed on return.
-                return new System.Drawing.Bitmap(new System.Drawing.Bitmap(stream));
+                using (var streamBitmap = new System.Drawing.Bitmap(stream))
+                {
+                    return new System.Drawing.Bitmap(streamBitmap);
+                }
             }
         }
         private void CommandBinding_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
@@ -262,13 +288,15 @@ namespace ai_assistants.ViewModel
         {
             TextRange textRange = new TextRange(InputBox.Document.ContentStart, InputBox.Document.ContentEnd);
             string inputText = textRange.Text;
+            if (lastChar != null)
+            {
+                // The typed character goes where the caret is, before anything is trimmed.
+                int caret = new TextRange(InputBox.Document.ContentStart, InputBox.CaretPosition).Text.Length;
+                inputText = inputText.Insert(caret, lastChar.ToString());
+            }
             // TextRange.Text ends with a newline for the last paragraph. Trim removes it, along
             // with leading and trailing spaces the user typed.
             inputText = inputText.Trim();
-            if (lastChar != null)
-            {
-                inputText += lastChar;
-            }
             if (DataContext is ChatViewModel viewModel)
             {
                 viewModel.UserInput = inputText;
