@@ -464,7 +464,16 @@ namespace ai_assistants.ViewModel
                 {
                     return;
                 }
-                
+
+                // The replacement instruction produced by the previous tool call is applied only
+                // now, before the next request is built, so the tool-call round itself still ran
+                // under the old instruction and the request sending its result runs under the new.
+                if (!string.IsNullOrEmpty(_instructionToUpdate))
+                {
+                    _update_instruction(_instructionToUpdate);
+                    _instructionToUpdate = "";
+                }
+
                 var completionMessages = _all_messages.Select(x => x.ToChatGPTMessage()).ToList();
 
                 var request = new CompletionRequest
@@ -497,18 +506,6 @@ namespace ai_assistants.ViewModel
                 _functionResult = "";
                 _functionName = "";
                 _functionCallID = "";
-            
-                // The replacement instruction produced by the previous tool call is applied only
-                // now, just before the next request, so the tool-call round itself still ran under
-                // the old instruction.
-                if (!string.IsNullOrEmpty(_instructionToUpdate))
-                {
-                    _update_instruction(_instructionToUpdate);
-                    _instructionToUpdate = "";
-                    // The request was built before, so it takes the replaced system message now.
-                    // The request sending the tool result thus runs under the new instruction.
-                    request.Messages = _all_messages.Select(x => x.ToChatGPTMessage()).ToList();
-                }
 
                 var result = await OpenAIHelper.GetChatGptStreamAsync(request, GHDocument.FileName);
             
