@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Text.Json;
 using Grasshopper.Kernel;
 using ai_assistants_gh.Properties;
 using ai_assistants.UIWidgets;
@@ -153,31 +152,12 @@ namespace ai_assistants_gh.Deprecated
         public override GH_Exposure Exposure => GH_Exposure.hidden;
         public override Guid ComponentGuid => new Guid("bf020338-05bb-4d1d-b26e-d3e173e97838");
         /// <summary>
-        /// Reads each element of the JSON array, e.g. "[\"a\", \"b, c\"]" gives a and b, c; an
-        /// element that is not a string, a nested array too, gives its JSON text.
+        /// Reads each element of the JSON array as the current array component does, e.g.
+        /// "[\"a\", \"b, c\"]" gives a and b, c.
         /// </summary>
         public static string[] ConvertJsonArrayToStringArray(string jsonArrayString)
         {
-            // A null input or text that is not a JSON array ends up as an empty array instead of
-            // an exception.
-            try
-            {
-                List<string> stringArray = new List<string>();
-                using (JsonDocument document = JsonDocument.Parse(jsonArrayString))
-                {
-                    foreach (JsonElement part in document.RootElement.EnumerateArray())
-                    {
-                        stringArray.Add(part.ValueKind == JsonValueKind.String ? part.GetString() : part.GetRawText());
-                    }
-                }
-
-                return stringArray.ToArray(); // Convertir la lista a un array de strings
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine("An error occurred: " + e.Message);
-                return new string[] { }; // Retornar un array vacio en caso de error
-            }
+            return Component_InputArray.ConvertJsonArrayToStringArray(jsonArrayString);
         }
     }
 }

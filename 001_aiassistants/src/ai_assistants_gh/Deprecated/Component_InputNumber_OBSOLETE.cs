@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Globalization;
 using Grasshopper.Kernel;
 using ai_assistants_gh.Properties;
 using ai_assistants.GUI;
@@ -143,19 +142,12 @@ namespace ai_assistants_gh.Deprecated
         public override GH_Exposure Exposure => GH_Exposure.hidden;
         public override Guid ComponentGuid => new Guid("bbba56d8-90a6-463b-8282-49fd270d99f6");
         /// <summary>
-        /// Reads JSON number text with the invariant culture, so "1.5" is 1.5 on every machine.
+        /// Reads JSON number text as the current number component does, so "1.5" is 1.5 on every
+        /// machine.
         /// </summary>
         public static double ConvertStringToDouble(string input)
         {
-            if (double.TryParse(input, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double result))
-            {
-                return result;
-            }
-            else
-            {
-                Console.WriteLine("The input is not a valid double.");
-                return 00.0;
-            }
+            return Component_InputNumber.ConvertStringToDouble(input);
         }
     }
 
