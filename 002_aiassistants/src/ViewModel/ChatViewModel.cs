@@ -804,8 +804,6 @@ namespace ai_assistants.ViewModel
                     }
                     GHDocument.GPTFunctions = function_list;
 
-                    string description_string_w_setting = JsonSerializer.Serialize(GHDocument.GPTFunctions, new JsonSerializerOptions { WriteIndented = true, DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull });
-
                     SelectedTabIndex = 0;
                     // The file's instruction is added as a system message after reset_chat ran
                     // with the instruction cleared. It must end up at index 0, because

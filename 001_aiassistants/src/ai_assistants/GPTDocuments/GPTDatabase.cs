@@ -16,13 +16,10 @@ namespace ai_assistants.GPTDocuments
     {
         private readonly string _connectionString;
         /// <summary>
-        /// The connection string is built from dbPath and dbName plus ".db"; the
-        /// LocalApplicationData path computed here is not used.
+        /// The connection string is built from dbPath and dbName plus ".db".
         /// </summary>
         public GPTDatabase(string dbPath, string dbName)
         {
-            System.Environment.SpecialFolder localApplicationData = System.Environment.SpecialFolder.LocalApplicationData;
-            string path = System.Environment.GetFolderPath(localApplicationData);
             _connectionString = "Data Source=" + Path.Combine(dbPath, dbName) + ".db";
         }
 
@@ -73,9 +70,8 @@ namespace ai_assistants.GPTDocuments
                 conn.Open();
                 // Embeddings are requested before the write, so a failing embedding call leaves
                 // the stored row unchanged.
-                string chunksEmbeddings = OpenAIHelper.CalculateDocumentEmbeddings(document.Chunks, apiKey);
+                string embeddings = OpenAIHelper.CalculateDocumentEmbeddings(document.Chunks, apiKey);
                 string chunks = JsonSerializer.Serialize(document.Chunks);
-                string embeddings = chunksEmbeddings;
                 // The upsert keeps GPTDocumentId for an existing title and overwrites every other
                 // column.
                 string upsertDocumentQuery = @"

@@ -42,7 +42,6 @@ namespace ai_assistants.GUI
         {
             bool run = false;
             List<string> texts = new List<string>();
-            Grasshopper.Kernel.Data.GH_Path path = new Grasshopper.Kernel.Data.GH_Path(0);
 
             if (!DA.GetData(0, ref run)) return;
             if (!DA.GetDataList(1, texts)) return;

@@ -39,7 +39,6 @@ namespace ai_assistants.GUI
             string allChunks = "";
             string prompt = "";
             string splitChar = "";
-            string text = "";
 
             if (!DA.GetData(0, ref run)) return;
             if (!DA.GetDataList(1, chunks)) return;
@@ -106,11 +105,9 @@ namespace ai_assistants.GUI
                 return "";
             }
 
-            // The call is made with 5 and 0 as its last two arguments.
             OpenAIHelper.CompletionResult res = OpenAIHelper.GetChatGptResponse(completionRequest, apiKey, 5, 0);
 
-            string result = ProcessCompletionResponse(res);
-            return result;
+            return ProcessCompletionResponse(res);
         }
         /// <summary>
         /// Each failure case reports a distinct warning and returns an empty text instead of

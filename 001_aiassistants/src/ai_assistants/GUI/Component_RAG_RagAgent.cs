@@ -83,7 +83,6 @@ namespace ai_assistants.GUI
             string prompt_keywords = string.Empty;
             string prompt_embed = string.Empty;
             string prompt_checks = string.Empty;
-            string embpromtDO = string.Empty;
 
             DA.GetData(4, ref prompt_keywords);
             DA.GetData(5, ref prompt_embed);
@@ -213,11 +212,9 @@ namespace ai_assistants.GUI
                 return "";
             }
 
-            // The two numeric arguments are passed through to the helper as given.
             OpenAIHelper.CompletionResult result = AI.OpenAI.OpenAIHelper.GetChatGptResponse(req, apiKey, 5, 0);
-            string output = ProcessCompletionResponse(result);
 
-            return output;
+            return ProcessCompletionResponse(result);
         }
 
         public string ProcessCompletionResponse(OpenAIHelper.CompletionResult result)
