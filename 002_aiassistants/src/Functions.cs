@@ -78,7 +78,7 @@ namespace ai_assistants
                 foreach (var item in jsonObjects)
                 {
 
-                    var arguments2 = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, Object>>(item);
+                    var argumentValues = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, Object>>(item);
 
                     var gh = Rhino.RhinoApp.GetPlugInObject("Grasshopper") as GH_RhinoScriptInterface;
                     GH_Document doc = null;
@@ -101,7 +101,7 @@ namespace ai_assistants
 
                         if (doc.Objects[i] is ai_assistants.UIWidgets.InputComponent inputComponent)
                         {
-                            if (arguments2.TryGetValue(inputComponent.InputName, out object inputValue))
+                            if (argumentValues.TryGetValue(inputComponent.InputName, out object inputValue))
                             {
                                 if ((inputComponent.Function == functionName) || (inputComponent.Function == null))
                                 {
@@ -123,9 +123,9 @@ namespace ai_assistants
                             }
                         }
 
-                        if (doc.Objects[i] is ai_assistants.GUI.Component_DefineInstruction instructionC)
+                        if (doc.Objects[i] is ai_assistants.GUI.Component_DefineInstruction instructionComponent)
                         {
-                            defineInstructionComponent = instructionC;
+                            defineInstructionComponent = instructionComponent;
                         }
 
                         if (doc.Objects[i] is ai_assistants.UIWidgets.AnchorComponent anchor)

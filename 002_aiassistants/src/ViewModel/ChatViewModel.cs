@@ -780,21 +780,21 @@ namespace ai_assistants.ViewModel
                     reset_chat();
                     GHDocument.FilePath = openFileDialog.FileName; // Store the path
                     GHDocument.LastModified = File.GetLastWriteTime(openFileDialog.FileName);
-                    var gHScript = Rhino.RhinoApp.GetPlugInObject("Grasshopper") as GH_RhinoScriptInterface;
+                    var ghScript = Rhino.RhinoApp.GetPlugInObject("Grasshopper") as GH_RhinoScriptInterface;
                     // The solver is disabled while the document opens, and preview is turned off,
                     // so that loading does not trigger a solution or draw geometry. The original
                     // PreviewMode is kept so ReleaseFile can restore it.
-                    gHScript.HideEditor();
-                    gHScript.DisableSolver();
+                    ghScript.HideEditor();
+                    ghScript.DisableSolver();
                    
-                    gHScript.OpenDocument(openFileDialog.FileName);
+                    ghScript.OpenDocument(openFileDialog.FileName);
 
-                    GH_Document w_gh_definition = Instances.ActiveCanvas.Document;
-                    GHDocument.PreviewMode = w_gh_definition.PreviewMode;
-                    w_gh_definition.PreviewMode = GH_PreviewMode.Disabled;
-                    gHScript.EnableSolver();
-                    gHScript.HideEditor();
-                    var function_list = GHDocument.ReadGrasshopperScript(w_gh_definition);
+                    GH_Document gh_definition = Instances.ActiveCanvas.Document;
+                    GHDocument.PreviewMode = gh_definition.PreviewMode;
+                    gh_definition.PreviewMode = GH_PreviewMode.Disabled;
+                    ghScript.EnableSolver();
+                    ghScript.HideEditor();
+                    var function_list = GHDocument.ReadGrasshopperScript(gh_definition);
                     // A null function list means the file exposes nothing usable, so everything is
                     // undone through ReleaseFile.
                     if (function_list == null)
@@ -864,12 +864,12 @@ namespace ai_assistants.ViewModel
                 GHDocument.GPTFunctions = null;
                 GHDocument.AIInstruction = "";
                 
-                var gHScript = Rhino.RhinoApp.GetPlugInObject("Grasshopper") as GH_RhinoScriptInterface;
-                gHScript.ShowEditor();
+                var ghScript = Rhino.RhinoApp.GetPlugInObject("Grasshopper") as GH_RhinoScriptInterface;
+                ghScript.ShowEditor();
                 GH_Document doc = Instances.ActiveCanvas.Document;
                 if(doc != null)
                     doc.PreviewMode = GHDocument.PreviewMode;
-                gHScript.EnableSolver();
+                ghScript.EnableSolver();
                 reset_chat();
             }
             catch (Exception ex)

@@ -236,17 +236,17 @@ namespace ai_assistants.ViewModel
                     var gpt_input = gh_document.Objects[i] as UIWidgets.InputComponent;
                     if (gpt_input != null)
                     {
-                        var GPTInput = gpt_input.Input; ;
+                        var input = gpt_input.Input;
                         // Inputs are grouped per function in encounter order, and that order
                         // becomes the order of the properties.
                         string key_function = gpt_input.Function == null ? FunctionNames[0] : gpt_input.Function;
                         if (!FunctionNamesToParameters.ContainsKey(key_function)) 
                         {
-                            FunctionNamesToParameters[key_function] = new List<GPTInputs.GPTInput> { GPTInput };
+                            FunctionNamesToParameters[key_function] = new List<GPTInputs.GPTInput> { input };
                         }
                         else 
                         {
-                            FunctionNamesToParameters[key_function].Add(GPTInput);
+                            FunctionNamesToParameters[key_function].Add(input);
                         }
                     }
 

@@ -152,8 +152,8 @@ namespace ai_assistants.ViewModel
         }
         private void SaveImageToFile(System.Drawing.Bitmap bitmap)
         {
-            ChatViewModel cs = (DataContext as ChatViewModel);
-            string rel_path = cs.images_subfolder;
+            ChatViewModel viewModel = (DataContext as ChatViewModel);
+            string rel_path = viewModel.images_subfolder;
             string directoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ai assistants", rel_path);
             // Ensure the directory exists
             Directory.CreateDirectory(directoryPath);
@@ -165,7 +165,7 @@ namespace ai_assistants.ViewModel
             var filePath = Path.Combine(directoryPath, $"upload_image_{timestamp}.png");
             // The path is recorded before the file is written, and cleared again when the save
             // below throws.
-            cs.CurrentImagePath = filePath;
+            viewModel.CurrentImagePath = filePath;
             try
             {
                 using (var fileStream = new FileStream(filePath, FileMode.Create))
@@ -183,7 +183,7 @@ namespace ai_assistants.ViewModel
             }
             catch (Exception ex)
             {
-                cs.CurrentImagePath = "";
+                viewModel.CurrentImagePath = "";
                 Rhino.UI.Dialogs.ShowMessage("Error saving image: " + ex.Message, GPTRhinocerosPlugIn.PluginTitle);
                 return;
             }

@@ -43,7 +43,7 @@ namespace ai_assistants.GUI
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             string instructionText = "";
-            string funcitonName = "";
+            string functionName = "";
             string functionDescription = "";
             // The three inputs are checked in order and the first failure returns, so only one
             // warning shows at a time and later inputs are not read once an earlier one is
@@ -58,7 +58,7 @@ namespace ai_assistants.GUI
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Instruction required.");
                 return;
             }
-            if (!DA.GetData(1, ref funcitonName))
+            if (!DA.GetData(1, ref functionName))
             {
                 this.InstructionText = "";
                 this.FunctionName = "";
@@ -68,7 +68,7 @@ namespace ai_assistants.GUI
             }
             // The name is validated before the description is even read, so an invalid name warns
             // even when the description is also missing.
-            if (!ParameterValidator.IsParameterNameValid(funcitonName))
+            if (!ParameterValidator.IsParameterNameValid(functionName))
             {                
                 this.InstructionText = "";
                 this.FunctionName = "";
@@ -86,7 +86,7 @@ namespace ai_assistants.GUI
             // The properties are only set after all checks pass, so they are either all filled
             // from the current inputs or all empty.
             this.InstructionText = instructionText;
-            this.FunctionName = funcitonName;
+            this.FunctionName = functionName;
             this.FunctionDescription = functionDescription;
         }
 

@@ -51,13 +51,13 @@ namespace ai_assistants.GUI
             // Title and chunks are required; missing either produces no output.
             if (!DA.GetDataList(1, chunks)) return;
 
-            ai_assistants.GPTDocuments.GPTDocument gPTDocument;
+            GPTDocument document;
 
             try
             {
 
                 // Constructor failures surface as a warning and leave the output empty.
-                gPTDocument = new ai_assistants.GPTDocuments.GPTDocument(title, summary, keywords, chunks);
+                document = new GPTDocument(title, summary, keywords, chunks);
             }
             catch (Exception ex)
             {
@@ -67,7 +67,7 @@ namespace ai_assistants.GUI
 
 
             // Set the output
-            DA.SetData(0, gPTDocument);
+            DA.SetData(0, document);
         }
         protected override System.Drawing.Bitmap Icon => ai_assistants_gh.Properties.Resources.rag_create;
         public override GH_Exposure Exposure => GH_Exposure.tertiary;

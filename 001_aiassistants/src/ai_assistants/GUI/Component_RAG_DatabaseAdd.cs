@@ -64,8 +64,8 @@ namespace ai_assistants.GUI
 
 
                     // Add or update documents in the database
-                    List<GPTDocument> gPTDocuments = documents.Select(x => x.Value).ToList();
-                    foreach (var doc in gPTDocuments)
+                    List<GPTDocument> gptDocuments = documents.Select(x => x.Value).ToList();
+                    foreach (var doc in gptDocuments)
                     {
                         // Documents are written one by one; an exception stops the loop, and
                         // documents already written stay in the database.

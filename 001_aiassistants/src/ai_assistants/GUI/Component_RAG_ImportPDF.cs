@@ -37,22 +37,22 @@ namespace ai_assistants.GUI
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            bool _do_it = false;
-            string _inputPDF = "";
-            string _outputTXT = "";
+            bool run = false;
+            string inputPDF = "";
+            string outputTXT = "";
 
-            if (!DA.GetData(0, ref _do_it)) return;
-            if (!DA.GetData(1, ref _inputPDF)) return;
+            if (!DA.GetData(0, ref run)) return;
+            if (!DA.GetData(1, ref inputPDF)) return;
 
             // Only the extension is checked, case-insensitively; the file's content is left to
             // iText.
-            if (!_inputPDF.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))
+            if (!inputPDF.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))
             {
                 this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Input file must be a PDF.");
                 return;
             }
             // The extension check applies only when an output path is actually supplied.
-            if (DA.GetData(2, ref _outputTXT) && !_outputTXT.EndsWith(".txt", StringComparison.OrdinalIgnoreCase))
+            if (DA.GetData(2, ref outputTXT) && !outputTXT.EndsWith(".txt", StringComparison.OrdinalIgnoreCase))
             {
                 this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Output file must be a TXT.");
                 return;
@@ -60,9 +60,9 @@ namespace ai_assistants.GUI
 
             try
             {
-                if (_do_it)
+                if (run)
                 {
-                    _exported_txt = ConvertPDFtoText(_inputPDF, _outputTXT);
+                    _exported_txt = ConvertPDFtoText(inputPDF, outputTXT);
                 }
             }
             catch (Exception ex)

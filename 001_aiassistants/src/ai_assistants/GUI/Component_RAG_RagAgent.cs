@@ -106,7 +106,7 @@ namespace ai_assistants.GUI
 
                 // With no keyword prompt, keywords stays empty and is still passed to the database
                 // lookup.
-                List<(string, List<double>)> matches2 = ai_assistants.GPTDocuments.GPTDatabase.GetChunksByKeywords(dbPath, keywords);
+                List<(string, List<double>)> keywordMatches = ai_assistants.GPTDocuments.GPTDatabase.GetChunksByKeywords(dbPath, keywords);
 
                 //create the embeddings question
                 if (!string.IsNullOrEmpty(prompt_embed))
@@ -120,7 +120,7 @@ namespace ai_assistants.GUI
                 }
 
                 //top N chunks found
-                top_matches = GetTopMatches2(matches2, enhanced_query, topN, apiKey);
+                top_matches = GetTopMatches(keywordMatches, enhanced_query, topN, apiKey);
 
                 accepted_matches = new List<string>();
 
@@ -290,7 +290,7 @@ namespace ai_assistants.GUI
         /// Scores each chunk against the prompt's embedding and returns the topN highest, each with
         /// its stored embedding.
         /// </summary>
-        public static List<(string, List<double>)> GetTopMatches2(List<(string, List<double>)> chunkData, string prompt, int topN, string apiKey)
+        public static List<(string, List<double>)> GetTopMatches(List<(string, List<double>)> chunkData, string prompt, int topN, string apiKey)
         {
             OpenAIHelper.CompletionResult result = OpenAIHelper.GetEmbeddings(prompt, apiKey);
             // Data[0] is read whenever the call succeeds and Embeddings is present, without
