@@ -26,7 +26,7 @@ namespace ai_assistants.ViewModel
         private static List<Function> _gptFunctions;
         private static GH_PreviewMode _previewMode;
         private static string _aiInstruction;
-        private static bool _dynamicInstruction; // DIRECTIONS COMPONENT
+        private static bool _dynamicInstruction;
 
         public static string FileName 
         {
@@ -95,7 +95,7 @@ namespace ai_assistants.ViewModel
             }
         }
 
-        public static bool DynamicInstruction // DIRECTIONS COMPONENT
+        public static bool DynamicInstruction
         {
             get => _dynamicInstruction;
             set
@@ -170,7 +170,7 @@ namespace ai_assistants.ViewModel
                         }
 
                         AIInstruction = instructionText;
-                        DynamicInstruction = false; // DIRECTIONS COMPONENT
+                        DynamicInstruction = false;
 
                         DescriptionsToFunctionNames[FunctionName] = Description;
                         FunctionNames.Add(FunctionName);
@@ -196,7 +196,7 @@ namespace ai_assistants.ViewModel
                         }
 
                         AIInstruction = instructionText;
-                        DynamicInstruction = dynamic_instruction; // DIRECTIONS COMPONENT
+                        DynamicInstruction = dynamic_instruction;
                     }
                     var function_component = gh_document.Objects[i] as GUI.Component_DefineFunction;
 
